@@ -71,7 +71,7 @@ namespace Dravenex.Database
         Function,
 
         // Literals
-        Literal, Number,
+        Literal, Number, Value,
 
         // Others
         OpenParenthesis, CloseParenthesis,
