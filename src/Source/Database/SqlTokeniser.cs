@@ -327,7 +327,6 @@ namespace Dravenex.Database
 						{
 							token = new SqlToken(i + 1);
 							while (i < sql.Length && s[i].ToString() != db.CloseTag) i++;
-							token.Value = sql.Substring(token.Pos, i - token.Pos);
 							if (previousToken != null)
 							{
 								if (previousToken.Type == SqlTokenType.Insert || 
@@ -356,6 +355,7 @@ namespace Dravenex.Database
 							{
 								token.Type = SqlTokenType.Unknown;
 							}
+							token.Value = sql.Substring(token.Pos, i - token.Pos);
 						}
 						else
 						{							
@@ -1041,8 +1041,8 @@ namespace Dravenex.Database
 
 			if (pos != 0)
 			{
-				tokens.Insert(++Index, new SqlToken(SqlTokenType.Comma));
-				tokens.Insert(++Index, new SqlToken(SqlTokenType.Space));
+				tokens.Insert(Index++, new SqlToken(SqlTokenType.Comma));
+				tokens.Insert(Index++, new SqlToken(SqlTokenType.Space));
 			}
 			tokens.Insert(Index, new SqlToken(SqlTokenType.Field, name));
 			token = Next(SqlTokenType.Values);
@@ -1050,8 +1050,8 @@ namespace Dravenex.Database
 			Index--;
 			if (pos != 0)
 			{
-				tokens.Insert(++Index, new SqlToken(SqlTokenType.Comma));
-				tokens.Insert(++Index, new SqlToken(SqlTokenType.Space));
+				tokens.Insert(Index++, new SqlToken(SqlTokenType.Comma));
+				tokens.Insert(Index++, new SqlToken(SqlTokenType.Space));
 			}
 			token = new SqlToken();
 			setValue(token, literal, variable, val, name);
