@@ -497,7 +497,7 @@ namespace Dravenex.Database
 					val += fT.Suffix;
 					where += db.OpenTag + f.Name + db.CloseTag + '=' + val;
 					success = db.sqlExecute(where);
-					deletedRows = db.AffectedRows;
+					deletedRows += db.AffectedRows;
 					return success;
 				}
 
@@ -523,7 +523,7 @@ namespace Dravenex.Database
 			if (where.EndsWith(" AND "))
 				where = where.Substring(0,where.Length-5);
 			success = db.sqlExecute(where);
-			deletedRows = db.AffectedRows;
+			deletedRows += db.AffectedRows;
 			return success;
 		}
 	}
@@ -709,7 +709,9 @@ namespace Dravenex.Database
 				foreach (Field f in tempTable.Fields)
 				{
 					object o = table.Rows[r][(f.Name == dest.Name ? source.Name : f.Name)];
-					if (o.GetType() == typeof(Int32) || o.GetType() == typeof(Single) || o.GetType() == typeof(Double) || o.GetType() == typeof(Int64))
+					if (o is DBNull)
+						cmd += "NULL,";
+					else if (o.GetType() == typeof(Int32) || o.GetType() == typeof(Single) || o.GetType() == typeof(Double) || o.GetType() == typeof(Int64))
 						cmd += o.ToString() + ',';
 					else
 						cmd += db.OpenQuote + o.ToString().Replace("'", "''") + db.CloseQuote + ',';

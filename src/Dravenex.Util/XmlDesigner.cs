@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Xml;
 
 namespace Dravenex.Util
@@ -16,7 +17,10 @@ namespace Dravenex.Util
 		}
 		public void LoadFromFile(string path)
 		{
-			this.Load(path);
+			using (FileStream stream=File.OpenRead(path))
+			{
+				this.Load(stream);
+			}
 		}
 		public bool SaveToFile(string path)
 		{
