@@ -17,6 +17,7 @@ namespace Dravenex.Database
 		private string lastError;
 		private string openTag,closeTag;
 		private string catalogue;
+		private bool catalogueRead;
 		private int affectedRows;
 		private OleDbConnection connection;
 		private Info info;
@@ -41,7 +42,7 @@ namespace Dravenex.Database
 				this.info=null;
 				this.tables=null;
 				this.fieldTypes=null;
-				this.catalogue=null;
+				this.catalogueRead=false;
 			}
 		}
 		public string LastError
@@ -148,7 +149,11 @@ namespace Dravenex.Database
 		{
 			get
 			{
-				if (this.catalogue==null)	this.catalogue=this.Info.GetCatalogue();
+				if (!this.catalogueRead)
+				{
+					this.catalogue=this.Info.GetCatalogue();
+					this.catalogueRead=true;
+				}
 				return (this.catalogue);
 			}
 		}

@@ -40,8 +40,10 @@ namespace Dravenex.Database.Tests
 		public void AReaderKeepsTheConnectionItOpenedUntilItCloses()
 		{
 			DataBase db=Fixture.NewDataBase();
-			var reader=db.sqlSelect("SELECT 1",new string[0]);
+			var reader=db.sqlSelect("SELECT ? || ?",new[]{"a","b"});
 			Assert.True(db.IsOpened());
+			Assert.True(reader.Read());
+			Assert.Equal("ab",reader.GetValue(0));
 			reader.Close();
 			Assert.False(db.IsOpened());
 			Assert.True(db.sqlExecute("SELECT 1"));
