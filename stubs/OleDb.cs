@@ -116,7 +116,7 @@ namespace System.Data.OleDb
 					Match		declared=Regex.Match(column[2].ToString(),@"^\s*([^(]*?)\s*(\(\s*(\d+)\s*(,\s*(\d+)\s*)?\))?\s*$");
 					object[]	type=findType(declared.Groups[1].Value);
 					DataRow		dr=dt.Rows.Add(DBNull.Value,"main",table[2],column[1],DBNull.Value,DBNull.Value,
-						(long)column[0]+1,!(column[4] is DBNull),column[4],DBNull.Value,(long)column[3]==0,type[1]);
+						(long)column[0]+1,!(column[4] is DBNull),column[4],DBNull.Value,(long)column[3]==0 && (long)column[5]==0,type[1]);
 					if (declared.Groups[3].Success && type[5].ToString()=="max length")
 					{
 						dr[13]=long.Parse(declared.Groups[3].Value);
@@ -178,6 +178,40 @@ namespace System.Data.OleDb
 						if (string.Compare(dt.Rows[i][r].ToString(),restrictions[r].ToString(),true)!=0)
 							dt.Rows.RemoveAt(i);
 		}
+		/// <summary>
+		/// Whether the column stands alone in one of the table's unique indexes, as a UNIQUE constraint or a key puts it
+		/// </summary>
+		internal bool isUnique(string table,string column)
+		{
+			foreach (object[] index in this.query("PRAGMA index_list(\""+table.Replace("\"","\"\"")+"\")"))
+			{
+				System.Collections.Generic.List<object[]>	columns=this.query("PRAGMA index_info(\""+index[1].ToString().Replace("\"","\"\"")+"\")");
+				if ((long)index[2]==1 && columns.Count==1 && string.Compare(columns[0][2].ToString(),column,true)==0)	return (true);
+			}
+			return (false);
+		}
+		/// <summary>
+		/// Adds the column as the providers do where SQLite refuses it: the table made again from its CREATE statement
+		/// with the column appended, its rows kept
+		/// </summary>
+		/// <returns>False when there is no such table</returns>
+		internal bool addColumn(string table,string column)
+		{
+			string	name=table.Trim('[',']','"'),quoted="\""+name.Replace("\"","\"\"")+"\"",columns="";
+			System.Collections.Generic.List<object[]>	create=this.query("SELECT sql FROM sqlite_master WHERE type='table' AND name='"+name.Replace("'","''")+"'");
+			if (create.Count==0)	return (false);
+			foreach (object[] info in this.query("PRAGMA table_info("+quoted+")"))
+				columns+=(columns==""?"\"":",\"")+info[1].ToString().Replace("\"","\"\"")+"\"";
+			string	sql=create[0][0].ToString();
+			using (SqliteTransaction transaction=this.connection.BeginTransaction())
+			using (SqliteCommand command=new SqliteCommand("CREATE TEMP TABLE \"rebuilt\" AS SELECT * FROM "+quoted+";DROP TABLE "+quoted+";"
+				+sql.Substring(0,sql.LastIndexOf(')'))+", "+column+");INSERT INTO "+quoted+" ("+columns+") SELECT * FROM temp.\"rebuilt\";DROP TABLE temp.\"rebuilt\"",this.connection))
+			{
+				command.ExecuteNonQuery();
+				transaction.Commit();
+			}
+			return (true);
+		}
 		private System.Collections.Generic.List<object[]> query(string sql)
 		{
 			System.Collections.Generic.List<object[]>	rows=new System.Collections.Generic.List<object[]>();
@@ -197,11 +231,13 @@ namespace System.Data.OleDb
 
 	public class OleDbCommand
 	{
+		private OleDbConnection connection;
 		private SqliteCommand command;
 		private OleDbParameterCollection parameters;
 
 		public OleDbCommand(string sql,OleDbConnection connection)
 		{
+			this.connection=connection;
 			this.command=new SqliteCommand(sql,connection.connection);
 			this.parameters=new OleDbParameterCollection(this.command);
 		}
@@ -212,13 +248,28 @@ namespace System.Data.OleDb
 		{
 			get {return (this.parameters);}
 		}
+		/// <summary>
+		/// Runs the statement; RENAME a TO b is carried out as SQLite's ALTER TABLE a RENAME TO b
+		/// </summary>
 		public int ExecuteNonQuery()
 		{
-			return (this.command.ExecuteNonQuery());
+			Match	rename=Regex.Match(this.command.CommandText,@"^\s*RENAME\s+(\[[^\]]*\]|""[^""]*""|\S+)\s+TO\s+(.+?)\s*$",RegexOptions.IgnoreCase|RegexOptions.Singleline);
+			if (rename.Success)	this.command.CommandText="ALTER TABLE "+rename.Groups[1].Value+" RENAME TO "+rename.Groups[2].Value;
+			try
+			{
+				return (this.command.ExecuteNonQuery());
+			}
+			catch (SqliteException)
+			{
+				// SQLite adds no UNIQUE or key column, nor a NOT NULL one to a table with rows
+				Match	add=Regex.Match(this.command.CommandText,@"^\s*ALTER\s+TABLE\s+(\[[^\]]*\]|""[^""]*""|\S+)\s+ADD\s+(?:COLUMN\s+)?(.+?)\s*$",RegexOptions.IgnoreCase|RegexOptions.Singleline);
+				if (!add.Success || !this.connection.addColumn(add.Groups[1].Value,add.Groups[2].Value))	throw;
+				return (0);
+			}
 		}
 		public OleDbDataReader ExecuteReader(CommandBehavior behavior)
 		{
-			return (new OleDbDataReader(this.command.ExecuteReader(behavior)));
+			return (new OleDbDataReader(this.command.ExecuteReader(behavior),this.connection));
 		}
 		public object ExecuteScalar()
 		{
@@ -256,10 +307,12 @@ namespace System.Data.OleDb
 			"NumericPrecision","NumericScale","DataType","ProviderType","IsLong","AllowDBNull","IsReadOnly",
 			"IsRowVersion","IsUnique","IsKey","IsAutoIncrement","BaseSchemaName","BaseCatalogName","BaseTableName","BaseColumnName"};
 		private SqliteDataReader reader;
+		private OleDbConnection connection;
 
-		internal OleDbDataReader(SqliteDataReader reader)
+		internal OleDbDataReader(SqliteDataReader reader,OleDbConnection connection)
 		{
 			this.reader=reader;
+			this.connection=connection;
 		}
 		public int FieldCount
 		{
@@ -300,7 +353,7 @@ namespace System.Data.OleDb
 			}
 		}
 		/// <summary>
-		/// Gets the schema table in OLE DB's column order
+		/// Gets the schema table in OLE DB's column order; a column alone in a unique index is unique, as the providers say
 		/// </summary>
 		public DataTable GetSchemaTable()
 		{
@@ -313,6 +366,8 @@ namespace System.Data.OleDb
 				DataRow	dr=dt.NewRow();
 				foreach (string column in schemaColumns)
 					if (source.Columns.Contains(column))	dr[column]=row[column];
+				if (!string.IsNullOrEmpty(row["BaseTableName"] as string))
+					dr["IsUnique"]=this.connection.isUnique((string)row["BaseTableName"],(string)row["BaseColumnName"]);
 				dt.Rows.Add(dr);
 			}
 			return (dt);

@@ -86,7 +86,7 @@ namespace Dravenex.Database.Tests
 		public void ReadsTheSchema()
 		{
 			DataBase db=Fixture.NewDataBase();
-			db.sqlExecute("CREATE TABLE [b] ([id] INTEGER PRIMARY KEY, [code] VARCHAR(8) NOT NULL UNIQUE, [note] VARCHAR, [price] DECIMAL(10,2), [ok] BIT, [at] DATETIME)");
+			db.sqlExecute("CREATE TABLE [b] ([id] INTEGER PRIMARY KEY, [code] VARCHAR(8) UNIQUE, [note] VARCHAR, [price] DECIMAL(10,2), [ok] BIT, [at] DATETIME)");
 			db.sqlExecute("CREATE TABLE [a] ([x] DOUBLE)");
 			db.sqlExecute("CREATE VIEW [v] AS SELECT [x] FROM [a]");
 
@@ -102,9 +102,10 @@ namespace Dravenex.Database.Tests
 			Assert.Equal("INTEGER,VARCHAR,MEMO,DECIMAL,BIT,DATETIME",string.Join(",",fields.Cast<Field>().Select(f=>f.TypeName)));
 			Assert.True(fields["id"].Key);
 			Assert.True(fields["id"].Unique);
+			Assert.False(fields["id"].AllowNull);
 			Assert.False(fields["code"].Key);
 			Assert.True(fields["code"].Unique);
-			Assert.False(fields["code"].AllowNull);
+			Assert.True(fields["code"].AllowNull);
 			Assert.Equal(8,fields["code"].Precision);
 			Assert.False(fields["note"].Unique);
 			Assert.True(fields["note"].AllowNull);
@@ -113,7 +114,7 @@ namespace Dravenex.Database.Tests
 
 			Table b=db.Info.GetTable("b");
 			Assert.Same(b,b.Fields["CODE"].Table);
-			Assert.Equal("CREATE TABLE [b] ([id] INTEGER PRIMARY KEY, [code] VARCHAR(8) NOT NULL UNIQUE, [note] MEMO, [price] DECIMAL(10,2), [ok] BIT, [at] DATETIME)",b.CreateString);
+			Assert.Equal("CREATE TABLE [b] ([id] INTEGER NOT NULL PRIMARY KEY, [code] VARCHAR(8) UNIQUE, [note] MEMO, [price] DECIMAL(10,2), [ok] BIT, [at] DATETIME)",b.CreateString);
 
 			Table loaded=new Table(db,"B");
 			loaded.Load();

@@ -108,18 +108,19 @@ namespace Dravenex.Database.Tests
 
 			Field score=people.Fields["score"];
 			Field total=Fixture.NewField("total","VARCHAR",12);
+			total.Unique=true;
 			db.Tables.Alter(people,score,total);
 			Table altered=db.Tables["people"];
-			Assert.Equal("CREATE TABLE [people] ([id] INTEGER PRIMARY KEY, [name] VARCHAR(20) NOT NULL, [born] DATETIME, [total] VARCHAR(12))",db.Info.GetTable("people").CreateString);
+			Assert.Equal("CREATE TABLE [people] ([id] INTEGER NOT NULL PRIMARY KEY, [name] VARCHAR(20) NOT NULL, [born] DATETIME, [total] VARCHAR(12) UNIQUE)",db.Info.GetTable("people").CreateString);
 			Assert.Equal(new[]{"copy","people"},db.Info.GetTableNames());
 			Assert.Equal(new object[]{1L,"Ann",born,"2.5"},altered.Rows[0].ItemArray);
 			Assert.Equal(new object[]{2L,"Bob",DBNull.Value,DBNull.Value},altered.Rows[1].ItemArray);
 
 			Table renamed=db.Tables.Rename(copy,"renamed");
-			Assert.Null(db.Tables["renamed"]);
-			Assert.Contains("syntax error",db.LastError);
-			Assert.Equal("renamed",renamed.Name);
-			Assert.Same(copy,db.Tables["copy"]);
+			Assert.Same(renamed,db.Tables["renamed"]);
+			Assert.Null(db.Tables["copy"]);
+			Assert.Equal(new[]{"people","renamed"},db.Info.GetTableNames());
+			Assert.Equal(2,Fixture.CountRows(db,"SELECT COUNT(*) FROM [renamed]"));
 		}
 	}
 }
