@@ -110,7 +110,7 @@ namespace System.Data.OleDb
 			DataTable	dt=rowset("TABLE_CATALOG,TABLE_SCHEMA,TABLE_NAME,COLUMN_NAME,COLUMN_GUID,COLUMN_PROPID,ORDINAL_POSITION,COLUMN_HASDEFAULT,COLUMN_DEFAULT,COLUMN_FLAGS,IS_NULLABLE,DATA_TYPE,TYPE_GUID,CHARACTER_MAXIMUM_LENGTH,CHARACTER_OCTET_LENGTH,NUMERIC_PRECISION,NUMERIC_SCALE,DATETIME_PRECISION,CHARACTER_SET_CATALOG,CHARACTER_SET_SCHEMA,CHARACTER_SET_NAME,COLLATION_CATALOG,COLLATION_SCHEMA,COLLATION_NAME,DOMAIN_CATALOG,DOMAIN_SCHEMA,DOMAIN_NAME,DESCRIPTION");
 			foreach (DataRow table in tables.Rows)
 			{
-				foreach (object[] column in this.query("PRAGMA table_info(\""+table[2].ToString().Replace("\"","\"\"")+"\")"))
+				foreach (object[] column in this.query("PRAGMA table_info("+quote(table[2])+")"))
 				{
 					// cid, name, type, notnull, dflt_value, pk; a declared type such as VARCHAR(50) or DECIMAL(10,2)
 					Match		declared=Regex.Match(column[2].ToString(),@"^\s*([^(]*?)\s*(\(\s*(\d+)\s*(,\s*(\d+)\s*)?\))?\s*$");
@@ -183,9 +183,9 @@ namespace System.Data.OleDb
 		/// </summary>
 		internal bool isUnique(string table,string column)
 		{
-			foreach (object[] index in this.query("PRAGMA index_list(\""+table.Replace("\"","\"\"")+"\")"))
+			foreach (object[] index in this.query("PRAGMA index_list("+quote(table)+")"))
 			{
-				System.Collections.Generic.List<object[]>	columns=this.query("PRAGMA index_info(\""+index[1].ToString().Replace("\"","\"\"")+"\")");
+				System.Collections.Generic.List<object[]>	columns=this.query("PRAGMA index_info("+quote(index[1])+")");
 				if ((long)index[2]==1 && columns.Count==1 && string.Compare(columns[0][2].ToString(),column,true)==0)	return (true);
 			}
 			return (false);
@@ -197,11 +197,11 @@ namespace System.Data.OleDb
 		/// <returns>False when there is no such table</returns>
 		internal bool addColumn(string table,string column)
 		{
-			string	name=table.Trim('[',']','"'),quoted="\""+name.Replace("\"","\"\"")+"\"",columns="";
+			string	name=table.Trim('[',']','"'),quoted=quote(name),columns="";
 			System.Collections.Generic.List<object[]>	create=this.query("SELECT sql FROM sqlite_master WHERE type='table' AND name='"+name.Replace("'","''")+"'");
 			if (create.Count==0)	return (false);
 			foreach (object[] info in this.query("PRAGMA table_info("+quoted+")"))
-				columns+=(columns==""?"\"":",\"")+info[1].ToString().Replace("\"","\"\"")+"\"";
+				columns+=(columns==""?"":",")+quote(info[1]);
 			string	sql=create[0][0].ToString();
 			using (SqliteTransaction transaction=this.connection.BeginTransaction())
 			using (SqliteCommand command=new SqliteCommand("CREATE TEMP TABLE \"rebuilt\" AS SELECT * FROM "+quoted+";DROP TABLE "+quoted+";"
@@ -211,6 +211,13 @@ namespace System.Data.OleDb
 				transaction.Commit();
 			}
 			return (true);
+		}
+		/// <summary>
+		/// The name as a SQLite identifier in double quotes
+		/// </summary>
+		private static string quote(object name)
+		{
+			return ("\""+name.ToString().Replace("\"","\"\"")+"\"");
 		}
 		private System.Collections.Generic.List<object[]> query(string sql)
 		{
