@@ -68,8 +68,9 @@ namespace Dravenex.Database
 					{
 						dt=this.db.Connection.GetOleDbSchemaTable(OleDbSchemaGuid.Schemata,null);
 					}
-					catch (Exception)
+					catch (Exception exp)
 					{
+						this.db.LastError=exp.Message;
 					}
 					break;
 				default:
@@ -140,7 +141,7 @@ namespace Dravenex.Database
 				{
 					if (v.Value.ToString().Length>0)
 					{
-						value=v.Value.ToString();
+						value=string.IsNullOrEmpty(suffix)?v.Value.ToString():v.Value.ToString().Replace(suffix,suffix+suffix);
 					}
 				}
 				catch
@@ -265,7 +266,7 @@ namespace Dravenex.Database
 		/// <returns>Compatible name</returns>
 		public override string CheckTableName(string name)
 		{
-			if (name.Length<8)	return (name.ToUpper());
+			if (name.Length<=8)	return (name.ToUpper());
 			else
 			{
 				string[]		names=this.GetTableNames();

@@ -225,7 +225,7 @@ namespace Dravenex.Database
 					}
 					catch (Exception ex)
 					{
-						string	a=ex.Message;
+						this.db.LastError=ex.Message;
 					}
 					finally
 					{
@@ -307,7 +307,7 @@ namespace Dravenex.Database
 						{
 							field=fields[(string)dr[3]];
 							field.AllowNull=(bool)dr[10];
-							if (!(dr[14] is DBNull))
+							if (!(dr[13] is DBNull))
 							{
 								field.Precision=(long)dr[13];
 							}
@@ -340,13 +340,14 @@ namespace Dravenex.Database
 					}
 					catch (Exception exp)
 					{
-						string	a=exp.Message;
+						this.db.LastError=exp.Message;
 						return (fields);
 					}
 				}
 			}
-			catch
+			catch (Exception exp)
 			{
+				this.db.LastError=exp.Message;
 				return (fields);
 			}
 			finally
@@ -440,8 +441,9 @@ namespace Dravenex.Database
 			{
 				dt=this.db.Connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables,new object[]{this.db.Catalogue,this.db.Schema,null,"TABLE"});
 			}
-			catch (Exception)
+			catch (Exception exp)
 			{
+				this.db.LastError=exp.Message;
 			}
 			finally
 			{
@@ -541,7 +543,7 @@ namespace Dravenex.Database
 			}
 			catch (Exception exp)
 			{
-				string	a=exp.Message;
+				this.db.LastError=exp.Message;
 			}	
 			finally
 			{

@@ -85,13 +85,13 @@ namespace Dravenex.Database.Tests
 			StoredProcedure p=new StoredProcedure(db);
 			p.Name="sp_find";
 			Assert.Equal("EXECUTE sp_find",db.Info.Format(p));
-			Variable name=new Variable(db){Name="@name",TypeName="varchar",Value="smith"};
+			Variable name=new Variable(db){Name="@name",TypeName="varchar",Value="O'Neil"};
 			Variable count=new Variable(db){Name="@count",TypeName="INTEGER",Alias="n"};
 			Variable other=new Variable(db){Name="@x",TypeName="GEOGRAPHY"};
 			p.Variables.Add(name);
 			p.Variables.Add(count);
 			p.Variables.Add(other);
-			Assert.Equal("EXECUTE sp_find 'smith',?n?,\"?@x?\"",db.Info.Format(p));
+			Assert.Equal("EXECUTE sp_find 'O''Neil',?n?,\"?@x?\"",db.Info.Format(p));
 			Assert.Equal("",new DataBaseCollection().Add("a",Fixture.Jet+Fixture.NewFile()).Info.Format(p));
 		}
 	}
