@@ -212,6 +212,8 @@ namespace Dravenex.Database
 				suffix = fieldType.suffix;
 				parameters = fieldType.parameters;
 				isNullable = fieldType.isNullable;
+				canAutoIncrement = fieldType.canAutoIncrement;
+				defaultVal = fieldType.defaultVal;
 				comment = fieldType.comment;
 			}
 		}

@@ -200,22 +200,28 @@ namespace Dravenex.Database
 			bool wasClosed = db.IsClosed();
 			if (wasClosed)
 				db.Open();
-			if (db.IsOpened())
+			try
 			{
-				foreach (string tname in db.TableNames)
-					if (tname.Equals(name, StringComparison.CurrentCultureIgnoreCase))
-					{
-						Name = tname;
-						break;
-					}
-				foreach (Field f in db.Info.GetFields(this.name))
+				if (db.IsOpened())
 				{
-					f.Table = this;
-					Fields.AddNoAlter(f);
+					foreach (string tname in db.TableNames)
+						if (tname.Equals(name, StringComparison.CurrentCultureIgnoreCase))
+						{
+							Name = tname;
+							break;
+						}
+					foreach (Field f in db.Info.GetFields(this.name))
+					{
+						f.Table = this;
+						Fields.AddNoAlter(f);
+					}
 				}
 			}
-			if (wasClosed)
-				db.Close();
+			finally
+			{
+				if (wasClosed)
+					db.Close();
+			}
 		}
 
 		public bool IsView
@@ -343,6 +349,8 @@ namespace Dravenex.Database
 			{
 				if (ds == null)
 					ds = CreateDataSet();
+				if (ds == null)
+					throw new DataException(lastError);
 				return ds.Tables[0].Rows; 
 			}
 		}
@@ -352,20 +360,25 @@ namespace Dravenex.Database
 			if (ds != null) 
 			{
 				bool success = true;
-				foreach (DataRow row in ds.Tables[0].Rows)
+				foreach (DataRow row in new System.Collections.ArrayList(ds.Tables[0].Rows))
+				{
+					bool written = true;
 					switch (row.RowState)
 					{
 						case DataRowState.Added :
-							success = success && insertRow(row);
+							written = insertRow(row);
 							break;
 						case DataRowState.Modified :
-							success = success && updateRow(row);
+							written = updateRow(row);
 							break;
 						case DataRowState.Deleted :
-							success = success && deleteRow(row);
+							written = deleteRow(row);
 							break;
 					}
-				ds.AcceptChanges();
+					if (written)
+						row.AcceptChanges();		// A row not written stays pending
+					success = success && written;
+				}
 				return success;
 			}
 			return true;
@@ -483,6 +496,7 @@ namespace Dravenex.Database
 		{
 			bool success = false;
 			string where = "DELETE FROM " + db.OpenTag + row.Table.TableName + db.CloseTag + " WHERE ";
+			bool key = false;
 			foreach (Field f in fields)
 				if (f.Key)
 				{
@@ -495,11 +509,15 @@ namespace Dravenex.Database
 					else
 						val += (vl == null ? "NULL" : vl.ToString().Replace("'", "''" ));
 					val += fT.Suffix;
-					where += db.OpenTag + f.Name + db.CloseTag + '=' + val;
-					success = db.sqlExecute(where);
-					deletedRows += db.AffectedRows;
-					return success;
+					where += (key ? " AND " : "") + db.OpenTag + f.Name + db.CloseTag + '=' + val;
+					key = true;
 				}
+			if (key)
+			{
+				success = db.sqlExecute(where);
+				deletedRows += db.AffectedRows;
+				return success;
+			}
 
 			for (int i = 0; i < row.Table.Columns.Count; i++)
 			{
@@ -615,9 +633,10 @@ namespace Dravenex.Database
 				Table test = (Table)this.tables[table.Name];
 				if (test == null)
 				{
-					success = table.Create();
-					if (success)
+					if (table.Create())
 						this.tables.Add(table.Name, table);
+					else
+						success = false;
 				}
 			}
 			return success;
@@ -631,8 +650,10 @@ namespace Dravenex.Database
 				Table test = (Table)this.tables[table.Name];
 				if (test == null)
 				{
-					success = table.Create();
-					this.tables.Add(table.Name, table);
+					if (table.Create())
+						this.tables.Add(table.Name, table);
+					else
+						success = false;
 				}
 			}
 			return success;
@@ -683,6 +704,7 @@ namespace Dravenex.Database
 				{
 					error = db.LastError;
 					db.LastError = error;
+					newTable = null;
 				}
 				else
 				{
@@ -712,11 +734,17 @@ namespace Dravenex.Database
 					if (o is DBNull)
 						cmd += "NULL,";
 					else if (o.GetType() == typeof(Int32) || o.GetType() == typeof(Single) || o.GetType() == typeof(Double) || o.GetType() == typeof(Int64))
-						cmd += o.ToString() + ',';
+						cmd += Convert.ToString(o,System.Globalization.NumberFormatInfo.InvariantInfo) + ',';
 					else
-						cmd += db.OpenQuote + o.ToString().Replace("'", "''") + db.CloseQuote + ',';
+						cmd += db.OpenQuote + Convert.ToString(o,System.Globalization.NumberFormatInfo.InvariantInfo).Replace("'", "''") + db.CloseQuote + ',';
 				}
-				db.sqlExecute(cmd.Substring(0,cmd.Length-1)+')');
+				if (!db.sqlExecute(cmd.Substring(0,cmd.Length-1)+')'))
+				{
+					string error = db.LastError;		// The table stays as it was
+					Remove(tempTable);
+					db.LastError = error;
+					return null;
+				}
 			}
 			db.Commit();
 			Remove(table);
@@ -742,7 +770,7 @@ namespace Dravenex.Database
 			if (table != null)
 			{
 				if (db.ReadWriteOnly || db.ReadOnly)
-					return success;
+					return false;
 
 				success = db.sqlExecute("DROP TABLE " + db.OpenTag + name + db.CloseTag);
 				if (success)
@@ -758,7 +786,8 @@ namespace Dravenex.Database
 			{
 				if (db.ReadWriteOnly || db.ReadOnly)
 					return null;
-				db.sqlExecute("DROP TABLE " + db.OpenTag + ((Table)(tables[index])).Name + db.CloseTag);
+				if (!db.sqlExecute("DROP TABLE " + db.OpenTag + ((Table)(tables[index])).Name + db.CloseTag))
+					return null;
 				tables.RemoveAt(index);
 			}
 			return table;

@@ -167,7 +167,7 @@ namespace Dravenex.Database
                 databases[database.Name] = database;
             }
 
-            return db;
+            return database;
         }
 
         public DataBase Add(DataBase database, bool bUniqueName)
@@ -197,7 +197,7 @@ namespace Dravenex.Database
                 databases[database.Name] = database;
             }
 
-            return db;
+            return database;
         }
 
         public DataBase Add(string name, string connectionString, bool bUniqueName)
@@ -272,7 +272,7 @@ namespace Dravenex.Database
                 if (conn != null)
                 {
                     name = "connexion_" + (DateTime.Now.Ticks & 4095).ToString();
-                    DataBase db = Add(name, conn.ConnectionString);
+                    DataBase db = Add(name, conn.ConnectionString, true);
 
                     return db;
                 }
@@ -362,7 +362,7 @@ namespace Dravenex.Database
                 }
                 catch (XmlException e)
                 {
-                    string m = e.Message;
+                    lastError = e.Message;
                 }
             }
         }

@@ -15,6 +15,7 @@ namespace Dravenex.Database.Tests
 			Assert.Equal("MEMO",access.FieldTypes["MEMO"].Name);
 			Assert.Equal("VARCHAR(20)",new FieldType(access.FieldTypes["VARCHAR"]){Precision=20}.Sql);
 			Assert.Equal("DECIMAL(10,2)",new FieldType(access.FieldTypes["DECIMAL"]){Precision=10,Scale=2}.Sql);
+			Assert.True(new FieldType(access.FieldTypes["INTEGER"]).CanAutoIncrement);
 			Assert.Equal("VARCHAR",access.FieldTypes["char"].Name);
 			Assert.Equal("MEMO",access.FieldTypes["LONGVARCHAR"].Name);
 			Assert.Null(access.FieldTypes["NONE"]);
@@ -64,7 +65,7 @@ namespace Dravenex.Database.Tests
 			db.sqlExecute("CREATE TABLE [Sheet1$] ([a] VARCHAR(5))");
 			Assert.Equal(new[]{"Sheet1$"},db.Info.GetTableNames(TableType.Table));
 			Table sheet=db.Tables["Sheet1$"];
-			Assert.True(db.Tables.Remove(sheet));
+			Assert.False(db.Tables.Remove(sheet));
 			sheet.Drop();
 			Assert.Equal("Read only operation allowed",sheet.LastError);
 			Assert.True(db.Tables.Exists("sheet1$"));

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Dravenex.Database;
 using Xunit;
@@ -37,6 +38,11 @@ namespace Dravenex.Database.Tests
 			Assert.False(bad.Created);
 			Assert.NotNull(bad.LastError);
 			Assert.False(db.Tables.Exists("bad"));
+			TableCollection more=new TableCollection(db);
+			more.AddNoAlter(bad);
+			more.AddNoAlter(b);
+			Assert.False(db.Tables.AddRange(more));
+			Assert.False(db.Tables.Exists("bad"));
 		}
 
 		[Fact]
@@ -71,6 +77,25 @@ namespace Dravenex.Database.Tests
 			Assert.False(reader.Read());
 			reader.Close();
 			Assert.False(db.IsOpened());
+
+			people.Rows.Add(4,DBNull.Value,born,1m);
+			people.Rows.Add(5,"Lee",born,1m);
+			Assert.False(people.Commit());
+			Assert.Equal(2,people.Count);
+			Assert.Equal(DataRowState.Added,people.Rows[1].RowState);
+		}
+
+		[Fact]
+		public void DeletesARowByItsWholeKey()
+		{
+			DataBase db=Fixture.NewDataBase();
+			db.sqlExecute("CREATE TABLE [m] ([a] INTEGER, [b] INTEGER, PRIMARY KEY ([a],[b]))");
+			db.sqlExecute("INSERT INTO [m] VALUES (1,1)");
+			db.sqlExecute("INSERT INTO [m] VALUES (1,2)");
+			Table m=db.Tables["m"];
+			m.Rows[0].Delete();
+			Assert.True(m.Commit(),db.LastError);
+			Assert.Equal(1,m.Count);
 		}
 
 		[Fact]
@@ -121,6 +146,28 @@ namespace Dravenex.Database.Tests
 			Assert.Null(db.Tables["copy"]);
 			Assert.Equal(new[]{"people","renamed"},db.Info.GetTableNames());
 			Assert.Equal(2,Fixture.CountRows(db,"SELECT COUNT(*) FROM [renamed]"));
+			Assert.Null(db.Tables.Alter(renamed,renamed.Fields["born"],Fixture.NewField("born","DATETIME",allowNull:false)));
+			Assert.Equal(2,Fixture.CountRows(db,"SELECT COUNT(*) FROM [renamed]"));
+		}
+
+		[Fact]
+		public void AltersWithADecimalPointUnderAnyCulture()
+		{
+			DataBase db=Fixture.NewDataBase();
+			db.sqlExecute("CREATE TABLE [n] ([x] DOUBLE, [y] DECIMAL(5,2))");
+			db.sqlExecute("INSERT INTO [n] VALUES (2.5,1.25)");
+			Table n=db.Tables["n"];
+			CultureInfo culture=CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture=new CultureInfo("fr-FR");
+			try
+			{
+				db.Tables.Alter(n,n.Fields["y"],Fixture.NewField("z","VARCHAR",8));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture=culture;
+			}
+			Assert.Equal(new object[]{2.5,"1.25"},db.Tables["n"].Rows[0].ItemArray);
 		}
 	}
 }
