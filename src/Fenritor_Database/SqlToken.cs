@@ -241,6 +241,9 @@ namespace Dravenex.Database
                 case SqlTokenType.NotLike:
                     Value = "NOT LIKE";
                     break;
+                case SqlTokenType.Not:
+                    Value = "NOT";
+                    break;
                 case SqlTokenType.And:
                     Value = "AND";
                     break;

@@ -31,6 +31,11 @@ namespace Dravenex.Database.Tests
 			Assert.Equal(new[]{"low","day"},tokeniser.GetVariables());
 			Assert.Equal("Select",tokeniser.Verb);
 
+			const string edge="SELECT * FROM\n[people] WHERE NOT [name] = '' AND [id] = 1";
+			Assert.Equal(0,tokeniser.Parse(edge));
+			Assert.Equal(edge,tokeniser.Sql());
+			Assert.Equal(new[]{"name","id"},tokeniser.SelectTokens(SqlTokenType.Field).Select(t=>t.Value));
+
 			Assert.Equal(0,new SqlTokeniser().Parse(sql));
 			Assert.Null(new SqlTokeniser().Sql());
 		}
@@ -100,6 +105,17 @@ namespace Dravenex.Database.Tests
 			Assert.Equal(new[]{"id","score"},tokeniser.GetFields());
 			tokeniser.SetTable("other");
 			Assert.Equal("INSERT INTO [other] ([id], [score]) VALUES (7, 1.5)",tokeniser.Sql());
+		}
+
+		[Fact]
+		public void SetsConditionsBeforeOrderByAndReplacesAFieldsOwn()
+		{
+			SqlTokeniser tokeniser=NewTokeniser();
+			Assert.Equal(0,tokeniser.Parse("SELECT * FROM [people] WHERE [id] = 1 ORDER BY [name]"));
+			tokeniser.SetWhere("And",false,"born","Is",null,"NULL");
+			tokeniser.SetWhere(null,false,"id","=",null,"2");
+			tokeniser.SetWhere("Or",false,"born","Is Not",null,"NULL");
+			Assert.Equal("SELECT * FROM [people] WHERE [id] = 2 OR [born] IS NOT NULL ORDER BY [name]",tokeniser.Sql());
 		}
 
 		[Fact]

@@ -254,7 +254,7 @@ namespace Dravenex.Database
 						break;
 
 					case '|':
-						if (s[i + 1] == '|')
+						if (i + 1 < s.Length && s[i + 1] == '|')
 						{
 							token = new SqlToken(SqlTokenType.Concat, i++);
 						}
@@ -278,11 +278,9 @@ namespace Dravenex.Database
 						{
 							char c = s[i].ToString().Equals(db.OpenQuote) ? db.CloseQuote[0] : s[i];
 							token = new SqlToken(SqlTokenType.Literal, ++i);
-							while (i < sql.Length) 
+							while (i < sql.Length && (s[i] != c || s[i - 1] == '\\'))
 							{
 								i++;
-								if (i < sql.Length) 
-									if (s[i] == c && s[i - 1] != '\\') break;
 							}
 							string v = sql.Substring(token.Pos, i - token.Pos);
 							if (v.Length > 2 && v.StartsWith("?") && v.EndsWith("?") && 
@@ -359,8 +357,8 @@ namespace Dravenex.Database
 						}
 						else
 						{							
-							// Keywords
-							string n = s.Substring(i);
+							// Keywords, ended by a space, a line break, a tab, a parenthesis, a comma or the end of the text
+							string n = s.Substring(i).Replace('\r', ' ').Replace('\n', ' ').Replace('\t', ' ').Replace('(', ' ').Replace(')', ' ').Replace(',', ' ') + " ";
 							if (n.StartsWith("UPDATE "))
 							{
 								token = new SqlToken(SqlTokenType.Update, i);
@@ -858,7 +856,7 @@ namespace Dravenex.Database
 			{
 				Index -= 2;
 				token = (SqlToken)tokens[Index--];
-				while (Index < tokens.Count &&
+				while (Index >= 0 &&
 					(token.Type == SqlTokenType.Space ||
 					token.Type == SqlTokenType.Cr ||
 					token.Type == SqlTokenType.Lf ||
@@ -1500,9 +1498,9 @@ namespace Dravenex.Database
 									v = (!quote ? q + token.Value + q : db.OpenQuote + q + token.Value + q + db.CloseQuote) + " AND ";
 									token = NextNonJunk();
 									token = NextNonJunk();
-									q = token.Type == SqlTokenType.Variable || token.Type == SqlTokenType.LiteralVariable ? "?" : "";
 									if (token != null) 
 									{
+										q = token.Type == SqlTokenType.Variable || token.Type == SqlTokenType.LiteralVariable ? "?" : "";
 										v += !quote ? q + token.Value + q : db.OpenQuote + q + token.Value + q + db.CloseQuote;
 									}
 								}
@@ -1565,7 +1563,7 @@ namespace Dravenex.Database
 
 			Index = 0;
 			SqlToken token = Next(SqlTokenType.Star);
-			if (token != null)
+			if (token != null && Verb == "Delete")
 			{
 				int i = tokens.IndexOf(token);
 				tokens.RemoveAt(i);
@@ -1579,6 +1577,12 @@ namespace Dravenex.Database
 			Dravenex.Database.Field field = db.Tables[table].Fields[name];
 			if (field != null)
 			{
+				// What follows the conditions (GROUP BY, ORDER BY) is set aside and put back after the new one
+				token = Next(SqlTokenType.GroupBy, SqlTokenType.OrderBy);
+				int end = token != null ? tokens.IndexOf(token) - 1 : tokens.Count;
+				ArrayList rest = new ArrayList(tokens.GetRange(end, tokens.Count - end));
+				tokens.RemoveRange(end, rest.Count);
+				Reset();
 				token = Next(SqlTokenType.Where);
 				if (token == null)
 				{
@@ -1592,6 +1596,25 @@ namespace Dravenex.Database
 				}
 				for (token = Next(SqlTokenType.Field, SqlTokenType.Unknown); token != null && token.Value != null && token.Value != name; token = Next(SqlTokenType.Field, SqlTokenType.Unknown))
 				{
+				}
+				if (token != null)
+				{
+					// The field's condition is replaced where it stands, the conditions after it set aside too
+					int start = tokens.IndexOf(token);
+					token = NextNonJunk();
+					if (token != null && (token.Type == SqlTokenType.Between || token.Type == SqlTokenType.NotBetween))
+					{
+						NextNonJunk();
+						NextNonJunk();
+					}
+					token = Next(SqlTokenType.And, SqlTokenType.Or);
+					end = token != null ? tokens.IndexOf(token) - 1 : tokens.Count;
+					rest.InsertRange(0, new ArrayList(tokens.GetRange(end, tokens.Count - end)));
+					tokens.RemoveRange(start, tokens.Count - start);
+					if (boolean != null && boolean != "" && (LastNonJunk.Type == SqlTokenType.And || LastNonJunk.Type == SqlTokenType.Or))
+					{
+						LastNonJunk.Type = boolean.ToUpper() == "AND" ? SqlTokenType.And : SqlTokenType.Or;
+					}
 				}
 				bool l = boolean != null && boolean != "" && 
 					LastNonJunk != null && LastNonJunk.Type != SqlTokenType.And && LastNonJunk.Type != SqlTokenType.Or;
@@ -1637,6 +1660,7 @@ namespace Dravenex.Database
 								newTokenValue(literal, null, a[2], name);
 							}
 						}
+						tokens.AddRange(rest);
 						return;
 					}
 				}
@@ -1673,10 +1697,12 @@ namespace Dravenex.Database
 							}
 						}
 						tokens.Add(new SqlToken(SqlTokenType.CloseParenthesis));
+						tokens.AddRange(rest);
 						return;
 					}
 				}
 				newTokenValue(literal, variable, val, name);
+				tokens.AddRange(rest);
 			}
 		}
 
