@@ -358,7 +358,8 @@ namespace Dravenex.Database
 						else
 						{							
 							// Keywords, ended by a space, a line break, a tab, a parenthesis, a comma or the end of the text
-							string n = s.Substring(i).Replace('\r', ' ').Replace('\n', ' ').Replace('\t', ' ').Replace('(', ' ').Replace(')', ' ').Replace(',', ' ') + " ";
+							// (the longest, "INSERT INTO ", takes 12 characters)
+							string n = s.Substring(i, Math.Min(12, s.Length - i)).Replace('\r', ' ').Replace('\n', ' ').Replace('\t', ' ').Replace('(', ' ').Replace(')', ' ').Replace(',', ' ') + " ";
 							if (n.StartsWith("UPDATE "))
 							{
 								token = new SqlToken(SqlTokenType.Update, i);
