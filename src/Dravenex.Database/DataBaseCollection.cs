@@ -129,7 +129,7 @@ namespace Dravenex.Database
 
         public System.Collections.IEnumerator GetEnumerator()
         {
-            return (System.Collections.IEnumerator)new DatabaseEnumerator(this);
+            return new DatabaseEnumerator(this);
         }
 
         public void CopyTo(System.Array a, int index)

@@ -313,7 +313,7 @@ namespace Dravenex.Database
 		{
 			string name = field.Name;
 			name = name.ToUpper();
-			if (((FieldType)fields[name]) == null)
+			if (fields[name] == null)
 				fields.Add(name, field);
 		}
 		public void Clear()

@@ -244,11 +244,11 @@ namespace Dravenex.Database
 		/// <summary>
 		/// Retrieves compatible types (if a type doesn't exist in the database)
 		/// </summary>
-		public override Dravenex.Util.HashTable	CompatibleTypes
+		public override HashTable	CompatibleTypes
 		{
 			get
 			{
-				Dravenex.Util.HashTable	ht=base.CompatibleTypes;
+				HashTable	ht=base.CompatibleTypes;
 				ht["BOOLEAN"]=new FieldType("LOGICAL","Logical",true,1,0,0,0,"","",0,true,"SQL_BIT");
 				ht["BIT"]=new FieldType("LOGICAL","Logical",true,1,0,0,0,"","",0,true,"SQL_BIT");
 				ht["VARCHAR"]=new FieldType("CHAR","Char",false,25,0,0,254,"'","'",1,true,"SQL_VARCHAR");

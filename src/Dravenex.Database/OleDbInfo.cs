@@ -135,11 +135,11 @@ namespace Dravenex.Database
 		/// <summary>
 		/// Retrieves compatible types (if a type doesn't exist in the database)
 		/// </summary>
-		public virtual Dravenex.Util.HashTable	CompatibleTypes
+		public virtual HashTable	CompatibleTypes
 		{
 			get
 			{
-				Dravenex.Util.HashTable	ht=new Dravenex.Util.HashTable();
+				HashTable	ht=new HashTable();
 				ht["VARCHAR2"]=this.Types["VARCHAR"];
 				ht["CHAR"]=this.Types["VARCHAR"];
 				ht["BIT"]=this.Types["BOOLEAN"];
@@ -613,9 +613,8 @@ namespace Dravenex.Database
 						}
 					}
 				}
-				catch (Exception exp)
+				catch
 				{
-					string	a=exp.Message;
 					spc.Remove(sp);
 					i--;
 				}
@@ -642,9 +641,8 @@ namespace Dravenex.Database
 				//CATALOGUE,SCHEMA,NAME,TYPE
 				dt=this.db.Connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables,new object[]{null,null,null,"TABLE"});
 			}
-			catch (Exception exp)
+			catch
 			{
-				string	a=exp.Message;
 			}
 			if (dt!=null && dt.Rows.Count>0)
 			{

@@ -1130,7 +1130,6 @@ namespace Dravenex.Database
 				int pos = 0;
 				while (token != null && 
 					token.Type != SqlTokenType.OpenParenthesis && 
-					token.Type != SqlTokenType.OpenParenthesis && 
 					token.Type != SqlTokenType.CloseParenthesis) 
 				{
 					if (token != null && token.Type == SqlTokenType.Field)
@@ -1253,7 +1252,6 @@ namespace Dravenex.Database
 				token = Next();
 				ArrayList a = new ArrayList();
 				while (token != null && 
-					token.Type != SqlTokenType.OpenParenthesis && 
 					token.Type != SqlTokenType.OpenParenthesis && 
 					token.Type != SqlTokenType.CloseParenthesis) 
 				{
@@ -1493,7 +1491,7 @@ namespace Dravenex.Database
 							{
 								if (t == SqlTokenType.Between || t == SqlTokenType.NotBetween)
 								{
-									Dravenex.Database.FieldType fieldType = db.FieldTypes[table.Fields[f].TypeName];
+									FieldType fieldType = db.FieldTypes[table.Fields[f].TypeName];
 									bool quote = fieldType.Prefix != "";
 									string q = token.Type == SqlTokenType.Variable || token.Type == SqlTokenType.LiteralVariable ? "?" : "";
 									v = (!quote ? q + token.Value + q : db.OpenQuote + q + token.Value + q + db.CloseQuote) + " AND ";
@@ -1575,7 +1573,7 @@ namespace Dravenex.Database
 			SqlToken tableToken = Next(SqlTokenType.Table);
 			if (tableToken == null) {return;}
 			string table = tableToken.Value;
-			Dravenex.Database.Field field = db.Tables[table].Fields[name];
+			Field field = db.Tables[table].Fields[name];
 			if (field != null)
 			{
 				// What follows the conditions (GROUP BY, ORDER BY) is set aside and put back after the new one
@@ -1722,7 +1720,7 @@ namespace Dravenex.Database
 			SqlToken tableToken = Next(SqlTokenType.Table);
 			if (tableToken == null) {return;}
 			string table = tableToken.Value;
-			Dravenex.Database.Field field = db.Tables[table].Fields[name];
+			Field field = db.Tables[table].Fields[name];
 			if (field != null)
 			{
 				SqlToken token = Next(SqlTokenType.Where);

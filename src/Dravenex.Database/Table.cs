@@ -586,7 +586,7 @@ namespace Dravenex.Database
 				{
 					name = name.ToUpper();
 					for (int i = 0; i < tables.Count; i++)
-						if (((object[])tables.Keys)[i].ToString().ToUpper() == name)
+						if (tables.Keys[i].ToString().ToUpper() == name)
 						{
 							table = (Table)tables[i];
 							break;
@@ -697,13 +697,10 @@ namespace Dravenex.Database
 				Field newField = new Field(f);
 				newTable.Fields.AddNoAlter(newField);
 			}
-			string error;
 			if (newTable.Fields.Count > 0)
 			{
 				if (!db.sqlExecute("RENAME " + db.OpenTag + table.Name + db.CloseTag + " TO " + db.OpenTag + name + db.CloseTag))
 				{
-					error = db.LastError;
-					db.LastError = error;
 					newTable = null;
 				}
 				else
@@ -786,7 +783,7 @@ namespace Dravenex.Database
 			{
 				if (db.ReadWriteOnly || db.ReadOnly)
 					return null;
-				if (!db.sqlExecute("DROP TABLE " + db.OpenTag + ((Table)(tables[index])).Name + db.CloseTag))
+				if (!db.sqlExecute("DROP TABLE " + db.OpenTag + table.Name + db.CloseTag))
 					return null;
 				tables.RemoveAt(index);
 			}
