@@ -236,7 +236,7 @@ namespace Dravenex.Database
 	
 	public class FieldTypeCollection : System.Collections.ICollection
 	{
-		private HashTable fields;
+		private HashTable types;
 		private DataBase db;
 
 		public DataBase Database
@@ -254,19 +254,19 @@ namespace Dravenex.Database
 		public FieldTypeCollection()
 		{
 			db = null;
-			fields = new HashTable();
+			types = new HashTable();
 		}
 		public FieldTypeCollection(DataBase db)
 		{
 			this.db = db;
-			fields = new HashTable();
+			types = new HashTable();
 		}
 
 		public int Count
 		{
 			get
 			{
-				return fields.Count;
+				return types.Count;
 			}
 		}
 
@@ -277,7 +277,7 @@ namespace Dravenex.Database
 				name = name.ToUpper();
 				try
 				{
-					FieldType f = (FieldType)(fields[name]);
+					FieldType f = (FieldType)(types[name]);
 					if (f == null && db != null && db.CompatibleTypes != null)
 						f = (FieldType)(db.CompatibleTypes[name]);
 					return f;
@@ -293,8 +293,8 @@ namespace Dravenex.Database
 		{
 			get
 			{
-				if (index > -1 && index < fields.Count)
-					return (FieldType) fields[index];
+				if (index > -1 && index < types.Count)
+					return (FieldType) types[index];
 				return null;
 			}
 		}
@@ -313,12 +313,12 @@ namespace Dravenex.Database
 		{
 			string name = field.Name;
 			name = name.ToUpper();
-			if (fields[name] == null)
-				fields.Add(name, field);
+			if (types[name] == null)
+				types.Add(name, field);
 		}
 		public void Clear()
 		{
-			fields.Clear();
+			types.Clear();
 		}
 
 		public object SyncRoot
@@ -344,26 +344,26 @@ namespace Dravenex.Database
 
 		public void CopyTo(Array a, int index)
 		{
-			fields.CopyTo(a,index);
+			types.CopyTo(a,index);
 		}
 	}
 
 	public class FieldTypeEnumerator : System.Collections.IEnumerator
 	{
 		private int pos;
-		private FieldTypeCollection fields;
+		private FieldTypeCollection types;
 
-		public FieldTypeEnumerator(FieldTypeCollection fields)
+		public FieldTypeEnumerator(FieldTypeCollection types)
 		{
 			pos = -1;
-			this.fields = fields;
+			this.types = types;
 		}
 
 		public object Current
 		{
 			get
 			{
-				return fields[pos];
+				return types[pos];
 			}
 		}
 
@@ -375,7 +375,7 @@ namespace Dravenex.Database
 		public bool MoveNext()
 		{
 			pos++;
-			return pos < fields.Count;
+			return pos < types.Count;
 		}
 	}
 }

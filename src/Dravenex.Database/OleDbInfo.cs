@@ -452,9 +452,9 @@ namespace Dravenex.Database
 					this.db.Close();
 				}
 			}
-			string[]		fields=null;
-			if (dt!=null)	fields=this.getNames(dt);
-			return (fields);
+			string[]		names=null;
+			if (dt!=null)	names=this.getNames(dt);
+			return (names);
 		}
 		/// <summary>
 		/// Gets the list of tables in the database

@@ -95,7 +95,7 @@ namespace Dravenex.Database
 			}
 
 			string s = sql.ToUpper();
-			string Table = "";
+			string tableName = "";
 			SqlToken token = null;
 			SqlToken previousToken = null;
 			bool table = false;
@@ -306,14 +306,14 @@ namespace Dravenex.Database
 											previousToken.Type == SqlTokenType.Dot)
 										{
 											token.Type = SqlTokenType.Table;
-											Table = sql.Substring(token.Pos, i - token.Pos);
+											tableName = sql.Substring(token.Pos, i - token.Pos);
 										}
-										else if (table || db.Tables[Table] != null && db.Tables[Table].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
+										else if (table || db.Tables[tableName] != null && db.Tables[tableName].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
 										{
 											token.Type = SqlTokenType.Field;
 										}
 									}
-									else if (table || db.Tables[Table] != null && db.Tables[Table].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
+									else if (table || db.Tables[tableName] != null && db.Tables[tableName].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
 									{	
 										token.Type = SqlTokenType.Field;
 									}
@@ -334,9 +334,9 @@ namespace Dravenex.Database
 									previousToken.Type == SqlTokenType.Dot)
 								{
 									token.Type = SqlTokenType.Table;
-									Table = sql.Substring(token.Pos, i - token.Pos);
+									tableName = sql.Substring(token.Pos, i - token.Pos);
 								}
-								else if (table || db.Tables[Table] != null && db.Tables[Table].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
+								else if (table || db.Tables[tableName] != null && db.Tables[tableName].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
 								{
 									token.Type = SqlTokenType.Field;
 								}
@@ -345,7 +345,7 @@ namespace Dravenex.Database
 									token.Type = SqlTokenType.Unknown;
 								}
 							}
-							else if (table || db.Tables[Table] != null && db.Tables[Table].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
+							else if (table || db.Tables[tableName] != null && db.Tables[tableName].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
 							{	
 								token.Type = SqlTokenType.Field;
 							}
@@ -516,13 +516,13 @@ namespace Dravenex.Database
 										previousToken.Type == SqlTokenType.From)
 									{
 										token.Type = SqlTokenType.Table;
-										Table = sql.Substring(token.Pos, i - token.Pos);
+										tableName = sql.Substring(token.Pos, i - token.Pos);
 									}
 									else if (i < s.Length && s[i] == '(')
 									{
 										token.Type = SqlTokenType.Function;
 									}
-									else if (table || db.Tables[Table] != null && db.Tables[Table].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
+									else if (table || db.Tables[tableName] != null && db.Tables[tableName].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
 									{
 										token.Type = SqlTokenType.Field;
 									}
@@ -535,7 +535,7 @@ namespace Dravenex.Database
 								{
 									token.Type = SqlTokenType.Function;
 								}
-								else if (table || db.Tables[Table] != null && db.Tables[Table].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
+								else if (table || db.Tables[tableName] != null && db.Tables[tableName].Fields[sql.Substring(token.Pos, i - token.Pos)] != null)
 								{
 									token.Type = SqlTokenType.Field;
 								}
@@ -1615,9 +1615,9 @@ namespace Dravenex.Database
 						LastNonJunk.Type = boolean.ToUpper() == "AND" ? SqlTokenType.And : SqlTokenType.Or;
 					}
 				}
-				bool l = boolean != null && boolean != "" && 
+				bool addBoolean = boolean != null && boolean != "" && 
 					LastNonJunk != null && LastNonJunk.Type != SqlTokenType.And && LastNonJunk.Type != SqlTokenType.Or;
-				if (l)
+				if (addBoolean)
 				{
 					tokens.Add(new SqlToken(SqlTokenType.Space));
 					tokens.Add(new SqlToken(boolean.ToUpper() == "AND" ? SqlTokenType.And : SqlTokenType.Or));
